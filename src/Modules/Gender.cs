@@ -1,0 +1,8 @@
+namespace Ninja_Bot.Modules
+{
+    public enum Gender
+    {
+        Male,
+        FeMale
+    }
+}

@@ -1,0 +1,6 @@
+namespace Ninja_Bot.Modules
+{
+    class Learning
+    {
+    }
+}

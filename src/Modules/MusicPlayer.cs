@@ -1,0 +1,18 @@
+using Discord;
+using Discord.Commands;
+using System;
+using System.Threading.Tasks;
+
+namespace Ninja_Bot.Modules
+{
+    class MusicPlayer : ModuleBase<Discord.Commands.SocketCommandContext>
+    {
+        [Command("phát"),Alias("play", "Plát", "thêm", "add", "Play")]
+        public async Task SayHello(String youtubelink)
+        {
+            var user = Context.User as Discord.WebSocket.SocketGuildUser;
+            await Context.Channel.SendMessageAsync("Chào bạn " + user.Mention);
+        }
+    }
+
+}
