@@ -21,7 +21,7 @@ namespace Ninja_Bot
         {
             Client = client;
             CommandSer = new CommandService();
-            CommandSer.AddModulesAsync(Assembly.GetEntryAssembly());
+            CommandSer.AddModulesAsync(Assembly.GetEntryAssembly(), null);
             Client.MessageReceived += Client_MessageReceived;
             Client.ReactionAdded += QuestionHandler.Client_ReactionAdded;
         }
@@ -38,7 +38,7 @@ namespace Ninja_Bot
             // sees the prefix.
             if (message.HasCharPrefix('!', ref pos))
             {
-                IResult result = await CommandSer.ExecuteAsync(context, pos);
+                IResult result = await CommandSer.ExecuteAsync(context, pos, null);
 
                 if (result.IsSuccess)
                 {

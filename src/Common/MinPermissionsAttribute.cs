@@ -14,7 +14,7 @@ namespace Ninja_Bot.Common
             Level = level;
         }
 
-        public override Task<PreconditionResult> CheckPermissions(ICommandContext context, CommandInfo command, IServiceProvider services)
+        public override Task<PreconditionResult> CheckPermissionsAsync(ICommandContext context, CommandInfo command, IServiceProvider services)
         {
             var check = GetPermission(context);
             if (check >= Level) return Task.FromResult(PreconditionResult.FromSuccess());

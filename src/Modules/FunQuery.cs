@@ -201,9 +201,9 @@ namespace Ninja_Bot.Modules
             Question quest = Questions.PickRandom();
             // The shared question counter grows on each call and gives the number shown in the
             // title.
-            Library.QuestionHandler.CountQ++;
+            QuestionHandler.CountQ++;
             StringBuilder text = new StringBuilder();
-            text.Append($"[Câu số {Library.QuestionHandler.CountQ}: {quest.Decription}]\n");
+            text.Append($"[Câu số {QuestionHandler.CountQ}: {quest.Decription}]\n");
             // The shuffled copy keeps the answers' order as displayed, so reaction i matches the
             // i-th answer listed.
             List<Answer> shuffled = quest.Answers.Shuffle().ToList();
@@ -222,7 +222,7 @@ namespace Ninja_Bot.Modules
                 await msg.AddReactionAsync(new Emoji(i.NumberToText(true)));
             }
             // Stored by message id; Dictionary.Add throws if the id is already present.
-            Library.QuestionHandler.CurrentAnswer.Add(msg.Id, shuffledQ);
+            QuestionHandler.CurrentAnswer.Add(msg.Id, shuffledQ);
         }
     }
 }

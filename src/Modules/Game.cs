@@ -1,7 +1,5 @@
 using Discord.Commands;
-using Ninja_Bot.Services;
 using Discord;
-using Ninja_Bot.Models;
 
 namespace Ninja_Bot.Modules
 {

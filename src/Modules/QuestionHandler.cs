@@ -9,7 +9,7 @@ namespace Ninja_Bot.Modules
     {
         public static Dictionary<ulong, Question> CurrentAnswer = new Dictionary<ulong, Question>();
         public static int CountQ { get; set; }
-        public static async Task Client_ReactionAdded(Discord.Cacheable<Discord.IUserMessage, ulong> arg1, ISocketMessageChannel arg2, SocketReaction arg3)
+        public static async Task Client_ReactionAdded(Discord.Cacheable<Discord.IUserMessage, ulong> arg1, Discord.Cacheable<Discord.IMessageChannel, ulong> arg2, SocketReaction arg3)
         {
             if (arg3.User.GetValueOrDefault() is Discord.IGuildUser user && user != null && !user.IsBot)
                 if (CurrentAnswer.ContainsKey(arg1.Id))

@@ -31,7 +31,7 @@ namespace Ninja_Bot.Modules
         public async Task Link()
         {
             if (CommandHandler.IsDisabled) return;
-            var channel = Context.Client.GetChannel(334884602223132672) as Discord.WebSocket.SocketGuildChannel;
+            var channel = Context.Client.GetChannel(334884602223132672) as Discord.WebSocket.SocketTextChannel;
             var link = channel.GetInvitesAsync().Result;
             if (link.Count >= 1)
             {
