@@ -25,7 +25,11 @@ namespace Ninja_Bot
             Console.ForegroundColor = ConsoleColor.Yellow;
             Console.WriteLine("Thank Helper_K very much <3");
             Console.ResetColor();
-            _client = new DiscordSocketClient();
+            var config = new DiscordSocketConfig { GatewayIntents = GatewayIntents.All, MessageCacheSize = 100 };
+            // DISCORD_API_URL, where set, sends the REST calls to another server than Discord's.
+            var apiUrl = Environment.GetEnvironmentVariable("DISCORD_API_URL");
+            if (apiUrl != null) config.RestClientProvider = url => Discord.Net.Rest.DefaultRestClientProvider.Instance(apiUrl);
+            _client = new DiscordSocketClient(config);
             Logger.Info("Current Version: " + Assembly.GetExecutingAssembly().GetName().Version);
             Logger.Info("Logining Async. Current type : " + TokenType.Bot);
             // Only a mask is logged, so the token never reaches the console.
