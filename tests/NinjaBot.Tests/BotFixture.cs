@@ -81,12 +81,15 @@ namespace NinjaBot.Tests
             foreach (var line in lines) Assert.Equal(line, await Next());
         }
 
-        /// <summary>Types text that must get no answer: the next line is the answer to another member's !hello.</summary>
+        /// <summary>Types text that must get no answer.</summary>
         public async Task Silent(string username, string text)
         {
             await Server.Say(username, text);
-            await Step("Hashirama", "!hello", Bot + "Chào bạn " + M("Hashirama"));
+            await Quiet();
         }
+
+        /// <summary>Nothing more was done: the next line is the answer to another member's !hello.</summary>
+        public Task Quiet() => Step("Hashirama", "!hello", Bot + "Chào bạn " + M("Hashirama"));
     }
 
     [CollectionDefinition("bot")]
