@@ -9,7 +9,11 @@ namespace Ninja_Bot.Modules
 {
     public class Vote : ModuleBase<SocketCommandContext>
     {
-        private System.Timers.Timer _delayTimer;
+        /// <summary>
+        /// Static, because Discord.Net makes a new module for every command and !endvote must find
+        /// the deadline that !openvote started.
+        /// </summary>
+        private static System.Timers.Timer _delayTimer;
         [Command("openvote"), MinPermissions(Duty.Admin)]
         public async Task BeginVote(int time, [Remainder]IRole role)
         {
@@ -23,9 +27,11 @@ namespace Ninja_Bot.Modules
         }
         private void Delay(int time)
         {
+            _delayTimer?.Close();
             _delayTimer = new System.Timers.Timer()
             {
-                Interval = time
+                Interval = time,
+                AutoReset = false
             };
             _delayTimer.Elapsed += async (a, b) => await VotesHandler.CheckTime(Context);
             _delayTimer.Start();

@@ -115,7 +115,9 @@ namespace Ninja_Bot.Modules
         public static async Task NewKage(Discord.WebSocket.SocketGuildUser kage, SocketCommandContext args)
         {
             var role = args.Guild.Roles.FirstOrDefault(x => x.Name == "Kage");
-            await args.Guild.Users.FirstOrDefault(x => x.Roles.Contains(role) && x.Roles.Contains(CurrentVoting)).RemoveRoleAsync(role);
+            var oldKage = args.Guild.Users.FirstOrDefault(x => x.Roles.Contains(role) && x.Roles.Contains(CurrentVoting));
+            if (oldKage != null)
+                await oldKage.RemoveRoleAsync(role);
             await kage.AddRoleAsync(role);
         }
         public static async Task CheckTime(SocketCommandContext args)
