@@ -58,7 +58,7 @@ namespace Ninja_Bot.Modules
                 await Context.User.SendMessageAsync("Updated");
                 Logger.Debug("Update Completed. Program will restart in 3 seconds");
                 await Task.Delay(3000);
-                System.Diagnostics.Process.Start(path);
+                System.Diagnostics.Process.Start("dotnet", new[] { path });
                 Environment.Exit(Environment.ExitCode);
             }
         }

@@ -223,7 +223,7 @@ namespace DiscordStandIn
                     ["created_at"] = DateTimeOffset.UtcNow.ToString("o")
                 };
                 Invites(channel).Add(invite);
-                Did?.Invoke($"invite {invite["code"]} made for #{found["name"]}");
+                Did?.Invoke($"invite {invite["code"]} made for #{found["name"]}, max age {invite["max_age"]} s, max uses {invite["max_uses"]}");
                 return Results.Json(invite.DeepClone());
             }
         }

@@ -25,8 +25,8 @@ namespace NinjaBot.Tests
 
         public readonly StandIn Server = new StandIn(Path.Combine(AppContext.BaseDirectory, "guild.json"));
         public readonly List<string> StartLines = new List<string>();
-        public string Directory = BuildOutput;
-        public Dictionary<string, string> Environment = new Dictionary<string, string>();
+        public string WorkingDirectory = BuildOutput;
+        public Dictionary<string, string> Variables = new Dictionary<string, string>();
         public Process Process;
         readonly Channel<string> did = Channel.CreateUnbounded<string>();
 
@@ -38,9 +38,9 @@ namespace NinjaBot.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             await Server.StartAsync(port);
-            var start = new ProcessStartInfo("dotnet", new[] { "Ninja Bot.dll" }) { WorkingDirectory = Directory, RedirectStandardOutput = true };
+            var start = new ProcessStartInfo("dotnet", new[] { "Ninja Bot.dll" }) { WorkingDirectory = WorkingDirectory, RedirectStandardOutput = true };
             start.Environment["DISCORD_API_URL"] = $"http://127.0.0.1:{port}/api/v10/";
-            foreach (var variable in Environment) start.Environment[variable.Key] = variable.Value;
+            foreach (var variable in Variables) start.Environment[variable.Key] = variable.Value;
             Process = Process.Start(start);
             Process.BeginOutputReadLine();
             for (var deadline = DateTime.Now.AddSeconds(60); !StartLines.Any(l => l.StartsWith(Bot + "Chào bạn"));)

@@ -48,7 +48,7 @@ namespace NinjaBot.Tests
             Assert.Equal("role Kage added to Kakashi", await F.Next());
             Assert.Equal(Bot + $"{F.M("Kakashi")} là kage hiện tại của Làng Lá", await F.Next());
             Assert.False(F.Server.HasRole("Naruto", "Kage"));
-            await F.Step("Sakura", "!vote @Sasuke", Bot + $"{F.M("Sakura")} đã hết thời gian bầu chọn!");
+            await F.Step("Tsunade", "!endvote", "DM to Tsunade NinjaBot: Đã đóng bầu cử.");
         }
 
         [Fact]
