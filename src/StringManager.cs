@@ -287,7 +287,7 @@ namespace Ninja_Bot
         }
         private static async Task SayGoodbye(string text, SocketCommandContext context)
         {
-            if (text.ToLower().Split(' ').Any(x => bye.Contains(x)) && !ContainXungHo(text))
+            if (text.ToLower().Split(' ').Any(x => bye.Contains(x)) && !ContainXungHo(text.ToLower()))
             {
                 var time = DateTime.UtcNow;
                 time = time.AddHours(7);

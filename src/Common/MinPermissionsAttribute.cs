@@ -22,7 +22,7 @@ namespace Ninja_Bot.Common
         }
         public Duty GetPermission(ICommandContext c)
         {
-            if (c.User.IsBot) return Duty.Kage;
+            if (c.User.IsBot) return Duty.Villager;
             else if (c.User is Discord.WebSocket.SocketGuildUser user)
             {
                 if (c.Guild.OwnerId == user.Id) return Duty.ServerOwner;

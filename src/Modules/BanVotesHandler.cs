@@ -43,12 +43,17 @@ namespace Ninja_Bot.Modules
 
             // Expiry is checked only when someone votes. The first vote after the deadline closes
             // the election and crowns the candidate with most voters, the earlier-created entry
-            // winning a tie.
+            // winning a tie; with no candidate it only closes.
             if (Environment.TickCount > ExpireTime)
             {
-                var kage = (BanVotes.OrderByDescending(x => x.Voters.Count).ThenBy(x => x.LastVote)).FirstOrDefault().KageVotedUser as SocketGuildUser;
-                await NewKage(kage, args);
-                await args.Channel.SendMessageAsync($"{Starter.Mention} đã hết thời gian bầu chọn!\n{kage.Mention} là kage hiện tại của {kage.Roles.FirstOrDefault(x => x == CurrentVoting)}");
+                var kage = (BanVotes.OrderByDescending(x => x.Voters.Count).ThenBy(x => x.LastVote)).FirstOrDefault()?.KageVotedUser as SocketGuildUser;
+                if (kage != null)
+                {
+                    await NewKage(kage, args);
+                    await args.Channel.SendMessageAsync($"{Starter.Mention} đã hết thời gian bầu chọn!\n{kage.Mention} là kage hiện tại của {kage.Roles.FirstOrDefault(x => x == CurrentVoting)}");
+                }
+                else
+                    await args.Channel.SendMessageAsync(Starter.Mention + " đã hết thời gian bầu chọn!");
                 Beginvote = false;
                 BanVotes.Clear();
                 return;
@@ -58,9 +63,7 @@ namespace Ninja_Bot.Modules
                 await args.Channel.SendMessageAsync($"{VotedKage.Mention} đang là kage đương nhiệm!");
                 return;
             }
-            // Takes the voted member's first role whose name contains "Làng", which may differ
-            // from CurrentVoting.
-            if (VotedKage.Roles.FirstOrDefault(x => x.Name.Contains("Làng")).Members.Count() < 3)
+            if (VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting).Members.Count() < 3)
             {
                 await args.Channel.SendMessageAsync($"Số thành viên của {VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting)} quá ít để bầu cử kage");
                 return;
@@ -92,7 +95,7 @@ namespace Ninja_Bot.Modules
             var thevote = BanVotes.FirstOrDefault(b => b.KageVotedUser.Equals(VotedKage));
             if (thevote == null)
             {
-                var msg = args.Channel.SendMessageAsync($"{Starter.Mention} muốn bầu {VotedKage.Mention} làm Kage của {VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting)}!\nChat !vote {VotedKage.Mention} để bầu chọn ! (1/{VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting).Members.Count() / 2 + 1})");
+                var msg = await args.Channel.SendMessageAsync($"{Starter.Mention} muốn bầu {VotedKage.Mention} làm Kage của {VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting)}!\nChat !vote {VotedKage.Mention} để bầu chọn ! (1/{VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting).Members.Count() / 2 + 1})");
                 // A majority is needed: with 7 role members, 7 / 2 + 1 = 4 votes. The threshold is
                 // fixed when the entry is created.
                 var newvote = new VoteBan(VotedKage, Starter, VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting).Members.Count() / 2 + 1);
@@ -121,8 +124,7 @@ namespace Ninja_Bot.Modules
             if (kage == null)
             {
                 string text = "";
-                // Orders by the required count, not by votes received.
-                foreach (var kageban in BanVotes.OrderByDescending(x => x.VoteCount).ThenBy(x => x.LastVote))
+                foreach (var kageban in BanVotes.OrderByDescending(x => x.Voters.Count).ThenBy(x => x.LastVote))
                 {
                     var member = kageban.KageVotedUser;
                     text += $"{(!string.IsNullOrEmpty(member.Nickname) ? member.Nickname : member.Username)}: {kageban.Voters.Count}/{kageban.VoteCount}\n";

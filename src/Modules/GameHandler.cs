@@ -71,6 +71,9 @@ namespace Ninja_Bot.Modules
                         CurrentAnswer = Members[current];
                 }
                 Members.Remove(mem);
+                // The last player leaving takes the turn along, so no one holds it.
+                if (CurrentAnswer == mem)
+                    CurrentAnswer = null;
                 await args.Channel.SendMessageAsync($"Đã loại {mem.Mention} khỏi trò chơi");
                 if (Playing)
                 {
@@ -100,7 +103,9 @@ namespace Ninja_Bot.Modules
             await args.Channel.SendMessageAsync($"Danh sách những người tham gia```{text}```");
 
             // A random opener is picked every time, but it only takes effect when nobody holds the
-            // turn yet.
+            // turn yet; with no players left there is no one to pick.
+            if (Members.Count == 0)
+                return;
             var mem = Members[new Random().Next(0, Members.Count)];
             var txt = CurrentAnswer == null ? $"{mem.Mention} khui" : $"Đang tới lượt {CurrentAnswer.Mention}";
             await args.Channel.SendMessageAsync(txt);

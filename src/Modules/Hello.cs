@@ -14,9 +14,7 @@ namespace Ninja_Bot.Modules
         {
             if (CommandHandler.IsDisabled)
                 return;
-            // The cast only yields a guild user when the message came from a guild channel.
-            SocketGuildUser user = Context.User as SocketGuildUser;
-            await ReplyAsync("Chào bạn " + user.Mention);
+            await ReplyAsync("Chào bạn " + Context.User.Mention);
         }
     }
 }

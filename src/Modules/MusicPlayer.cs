@@ -10,8 +10,7 @@ namespace Ninja_Bot.Modules
         [Command("phát"),Alias("play", "Plát", "thêm", "add", "Play")]
         public async Task SayHello(String youtubelink)
         {
-            var user = Context.User as Discord.WebSocket.SocketGuildUser;
-            await Context.Channel.SendMessageAsync("Chào bạn " + user.Mention);
+            await Context.Channel.SendMessageAsync("Chào bạn " + Context.User.Mention);
         }
     }
 

@@ -116,6 +116,9 @@ namespace Ninja_Bot.Modules
                         }
                     }
                     Members.Remove(mem);
+                    // The last player leaving takes the turn along, so no one holds it.
+                    if (CurrentAnswer == mem)
+                        CurrentAnswer = null;
                     await args.Channel.SendMessageAsync($"Đã loại {mem.Mention} khỏi trò chơi");
                     if (Playing)
                     {
@@ -149,7 +152,9 @@ namespace Ninja_Bot.Modules
                 }
                 await args.Channel.SendMessageAsync($"Danh sách những người tham gia```{text}```");
                 // A random opener is drawn on every call but only used when no one holds the turn
-                // yet; Members must be non-empty or Next(0, 0) returns 0 and the index throws.
+                // yet; with no players left there is no one to draw.
+                if (Members.Count == 0)
+                    return;
                 IGuildUser mem = Members[new System.Random().Next(0, Members.Count)];
                 string txt = CurrentAnswer == null ? $"{mem.Mention} khui" : $"Đang tới lượt {CurrentAnswer.Mention}";
                 await args.Channel.SendMessageAsync(txt);

@@ -13,7 +13,7 @@ namespace Ninja_Bot.Modules
         {
             if (arg3.User.GetValueOrDefault() is Discord.IGuildUser user && user != null && !user.IsBot)
                 if (CurrentAnswer.ContainsKey(arg1.Id))
-                    if (arg3.Emote.Name.TextToNumber() != 0)
+                    if (arg3.Emote.Name.TextToNumber() != 0 && arg3.Emote.Name.TextToNumber() <= CurrentAnswer[arg1.Id].Answers.Count)
                     {
                         var result = arg3.Emote.Name.TextToNumber() - 1;
                         if (CurrentAnswer[arg1.Id].Answers[result].IsTrue)
@@ -24,7 +24,7 @@ namespace Ninja_Bot.Modules
                         else
                         {
                             await arg3.Channel.SendMessageAsync($"Chúc {user.NotNullName()} may mắn lần sau!");
-                            await arg1.Value.RemoveReactionAsync(arg3.Emote, user);
+                            await (await arg1.GetOrDownloadAsync()).RemoveReactionAsync(arg3.Emote, user);
                         }
                     }
         }

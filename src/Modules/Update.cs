@@ -19,7 +19,7 @@ namespace Ninja_Bot.Modules
             {
                 Logger.Info("Updating");
                 string exec_path = Assembly.GetExecutingAssembly().Location;
-                File.Move(exec_path, "\\old");
+                File.Move(exec_path, "\\old", true);
                 webClient.DownloadFile("https://updates.example/releases/Ninja%20Bot.exe?raw=true", exec_path);
                 await Task.Delay(2000);
                 Process.Start(exec_path);

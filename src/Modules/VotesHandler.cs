@@ -35,7 +35,7 @@ namespace Ninja_Bot.Modules
                 await args.Channel.SendMessageAsync($"{VotedKage.Mention} đang là kage đương nhiệm!");
                 return;
             }
-            if (VotedKage.Roles.FirstOrDefault(x => x.Name.Contains("Làng")).Members.Count() < 3)
+            if (VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting).Members.Count() < 3)
             {
                 await args.Channel.SendMessageAsync($"Số thành viên của {VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting)} quá ít để bầu cử kage");
                 return;
@@ -64,7 +64,7 @@ namespace Ninja_Bot.Modules
             var thevote = TheVotes.FirstOrDefault(b => b.KageVotedUser.Equals(VotedKage));
             if (thevote == null)
             {
-                var msg = args.Channel.SendMessageAsync($"{Starter.Mention} muốn bầu {VotedKage.Mention} làm Kage của {VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting)}!\nChat !vote {VotedKage.Mention} để bầu chọn ! (1/{VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting).Members.Count() / 2 + 1})");
+                var msg = await args.Channel.SendMessageAsync($"{Starter.Mention} muốn bầu {VotedKage.Mention} làm Kage của {VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting)}!\nChat !vote {VotedKage.Mention} để bầu chọn ! (1/{VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting).Members.Count() / 2 + 1})");
                 var newvote = new VoteKage(VotedKage, Starter, VotedKage.Roles.FirstOrDefault(x => x == CurrentVoting).Members.Count() / 2 + 1);
                 TheVotes.Add(newvote);
             }
@@ -89,7 +89,7 @@ namespace Ninja_Bot.Modules
             if (kage == null)
             {
                 string text = "";
-                TheVotes = TheVotes.OrderByDescending(x => x.VoteCount).ThenBy(x => x.LastVote).ToList();
+                TheVotes = TheVotes.OrderByDescending(x => x.Voters.Count).ThenBy(x => x.LastVote).ToList();
                 foreach (VoteKage kageban in TheVotes)
                 {
                     var member = kageban.KageVotedUser;
@@ -123,9 +123,12 @@ namespace Ninja_Bot.Modules
         public static async Task CheckTime(SocketCommandContext args)
         {
             if (!Beginvote) return;
-            Discord.WebSocket.SocketGuildUser kage = TheVotes.OrderByDescending(x => x.Voters.Count).ThenBy(x => x.LastVote).FirstOrDefault().KageVotedUser as Discord.WebSocket.SocketGuildUser;
-            await NewKage(kage, args);
-            await args.Channel.SendMessageAsync($"{kage.Mention} là kage hiện tại của {kage.Roles.FirstOrDefault(x => x == CurrentVoting)}");
+            Discord.WebSocket.SocketGuildUser kage = TheVotes.OrderByDescending(x => x.Voters.Count).ThenBy(x => x.LastVote).FirstOrDefault()?.KageVotedUser as Discord.WebSocket.SocketGuildUser;
+            if (kage != null)
+            {
+                await NewKage(kage, args);
+                await args.Channel.SendMessageAsync($"{kage.Mention} là kage hiện tại của {kage.Roles.FirstOrDefault(x => x == CurrentVoting)}");
+            }
             Beginvote = false;
             TheVotes.Clear();
         }

@@ -98,8 +98,8 @@ namespace DiscordStandIn
 
         public Task StopAsync() => app.StopAsync();
 
-        /// <summary>Posts text as a member in the channel; "@username" becomes that member's mention.</summary>
-        public Task Say(string username, string text)
+        /// <summary>Posts text as a member in the channel, or in its DM with the bot; "@username" becomes that member's mention.</summary>
+        public Task Say(string username, string text, bool dm = false)
         {
             JsonObject message;
             lock (gate)
@@ -107,7 +107,7 @@ namespace DiscordStandIn
                 var author = Find(username);
                 foreach (var m in Members.OrderByDescending(m => ((string)m["username"]).Length))
                     text = text.Replace("@" + m["username"], $"<@{m["id"]}>");
-                message = Message(ChannelId, author, text, new JsonArray());
+                message = Message(dm ? DMChannel(author) : ChannelId, author, text, new JsonArray());
             }
             return Dispatch("MESSAGE_CREATE", message);
         }
@@ -198,13 +198,18 @@ namespace DiscordStandIn
             {
                 var recipient = Members.FirstOrDefault(m => (string)m["id"] == (string)body["recipient_id"]);
                 if (recipient == null) return Results.NotFound();
-                var id = dmRecipients.FirstOrDefault(d => d.Value == recipient).Key ?? NewId();
-                dmRecipients[id] = recipient;
                 return Results.Json(new JsonObject
                 {
-                    ["id"] = id, ["type"] = 1, ["last_message_id"] = null, ["recipients"] = new JsonArray(User(recipient))
+                    ["id"] = DMChannel(recipient), ["type"] = 1, ["last_message_id"] = null, ["recipients"] = new JsonArray(User(recipient))
                 });
             }
+        }
+
+        string DMChannel(JsonObject recipient)
+        {
+            var id = dmRecipients.FirstOrDefault(d => d.Value == recipient).Key ?? NewId();
+            dmRecipients[id] = recipient;
+            return id;
         }
 
         IResult CreateInvite(string channel, JsonObject body)

@@ -22,6 +22,8 @@ namespace NinjaBot.Tests
         {
             await F.Step("Sakura", "!hi", Bot + "Chào bạn " + F.M("Sakura"));
             await F.Step("Sakura", "!chào", Bot + "Chào bạn " + F.M("Sakura"));
+            await F.Server.Say("Sakura", "!hello", dm: true);
+            Assert.Equal("DM to Sakura NinjaBot: Chào bạn " + F.M("Sakura"), await F.Next());
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -82,7 +83,33 @@ namespace NinjaBot.Tests
 
             await Open(5, "Làng Mưa");
             await F.Step("Konan", "!vote @Yahiko", Bot + "Số thành viên của Làng Mưa quá ít để bầu cử kage");
+            await Open(5, "Akatsuki");
+            await F.Step("Konan", "!vote @Yahiko", Vote("Konan", "Yahiko", "Akatsuki", 1, 2));
             await F.Step("Tsunade", "!endvote", "DM to Tsunade NinjaBot: Đã đóng bầu cử.");
+        }
+    }
+
+    /// <summary>Its own bot, so that its minute of waiting runs beside the other tests.</summary>
+    public class ElectionDeadlineTests : IClassFixture<BotFixture>
+    {
+        readonly BotFixture F;
+
+        public ElectionDeadlineTests(BotFixture f) => F = f;
+
+        [Fact]
+        public async Task DeadlineWithNoVotesClosesTheElection()
+        {
+            await F.Step("Tsunade", "!openvote 1 Làng Cát", Bot + "@here Bắt đầu bầu cử kage cho **Làng Cát**. Thời hạn: 1 phút");
+            string answer;
+            var deadline = DateTime.Now.AddSeconds(90);
+            do
+            {
+                Assert.True(DateTime.Now < deadline);
+                await Task.Delay(3000);
+                await F.Server.Say("Gaara", "!vote @Hinata");
+                answer = await F.Next();
+            } while (answer == Bot + $"{F.M("Gaara")} người bạn bầu không thuộc **Làng Cát**!");
+            Assert.Equal(Bot + $"{F.M("Gaara")} đã hết thời gian bầu chọn!", answer);
         }
     }
 }

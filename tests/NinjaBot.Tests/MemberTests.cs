@@ -29,6 +29,7 @@ namespace NinjaBot.Tests
         public async Task RanksOfMinPermissions()
         {
             await F.Step("Sakura", "!name @Hinata X", Bot + "Bạn phải là cấp Kage để dùng lệnh này.");
+            await F.Step("NinjaBot", "!name @Hinata X", Bot + "Bạn phải là cấp Kage để dùng lệnh này.");
             await F.Step(Kage, "!endvote", Bot + "Bạn phải là cấp Admin để dùng lệnh này.");
             await F.Step("Tsunade", "!endvote", "DM to Tsunade NinjaBot: Đã đóng bầu cử.");
             await F.Step("Hashirama", "!endvote", "DM to Hashirama NinjaBot: Đã đóng bầu cử.");
