@@ -1,5 +1,4 @@
 using Discord.Commands;
-using Discord.WebSocket;
 using System.Threading.Tasks;
 
 namespace Ninja_Bot.Modules
