@@ -412,7 +412,8 @@ namespace Ninja_Bot.Modules
         {
             if (CommandHandler.IsDisabled)
                 return;
-            if (GameHandler.CurrentAnswer != Context.User)
+            // With no one on turn there is no game to surrender, so nothing is said.
+            if (GameHandler.CurrentAnswer != null && GameHandler.CurrentAnswer != Context.User)
                 await ReplyAsync($"{Context.User.Mention} chưa tới lượt của bạn, muốn nhận hành giúp {GameHandler.CurrentAnswer.NotNullName()} hả?");
             else if (GameHandler.Playing && GameHandler.Words.Count >= 1)
             {

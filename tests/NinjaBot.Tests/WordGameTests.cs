@@ -87,6 +87,7 @@ namespace NinjaBot.Tests
         [Fact]
         public async Task Refusals()
         {
+            await F.Silent("Kankuro", "!thua");
             await F.Step("Kankuro", "!add @Temari", Bot + "Trò chơi chưa bắt đầu, gõ `!noichu` để bắt đầu chuẩn bị");
             await F.Step("Kankuro", "!startgame", Bot + $"{F.M("Kankuro")} bạn chưa nằm trong danh sách chơi nối chữ.");
             await Prepare("Kankuro");
