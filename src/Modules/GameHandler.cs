@@ -49,6 +49,9 @@ namespace Ninja_Bot.Modules
                 if (Playing)
                 {
                     GameMemberCounter.Add(mem, 0);
+                    // Joining a game that every player had left takes the free turn.
+                    if (CurrentAnswer == null)
+                        CurrentAnswer = mem;
                     await args.Channel.SendMessageAsync($"{mem.Mention} là số {Members.IndexOf(mem) + 1}");
                 }
             }

@@ -101,6 +101,10 @@ namespace NinjaBot.Tests
             await F.Step(p[0], "!remove @" + p[1], Bot + $"{F.M(p[0])} hổng có trốn trả lời nha :joy:");
             await F.Step(p[0], "!endgame", Bot + $"{F.M(p[0])} hổng có end game để trốn trả lời nha :joy:");
             await F.Step(p[1], "!thua", Bot + $"{F.M(p[1])} chưa tới lượt của bạn, muốn nhận hành giúp {p[0]} hả?");
+            await F.Step(p[1], "!remove @" + p[0], Bot + $"Đã loại {F.M(p[0])} khỏi trò chơi", List(new[] { p[1] }), Bot + $"Đang tới lượt {F.M(p[1])}");
+            await F.Step(p[1], "!remove @" + p[1], Bot + $"Đã loại {F.M(p[1])} khỏi trò chơi", List(new string[0]));
+            await F.Step(p[1], "!add @" + p[1], Bot + $"Đã thêm {F.M(p[1])} vào trò chơi", Bot + $"{F.M(p[1])} là số 1");
+            await F.Step(p[1], "!traloi cát bụi", Bot + $"Tới lượt {F.M(p[1])}.");
             await F.Step(p[1], "!endgame", Ended);
         }
     }
