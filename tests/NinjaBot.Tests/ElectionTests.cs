@@ -99,9 +99,14 @@ namespace NinjaBot.Tests
         [Fact]
         public async Task DeadlineWithNoVotesClosesTheElection()
         {
+            // The deadline of an election closed by !endvote must not end the next one.
+            await F.Step("Tsunade", "!openvote 1 Làng Lá", Bot + "@here Bắt đầu bầu cử kage cho **Làng Lá**. Thời hạn: 1 phút");
+            await F.Step("Tsunade", "!endvote", "DM to Tsunade NinjaBot: Đã đóng bầu cử.");
+            await Task.Delay(15000);
             await F.Step("Tsunade", "!openvote 1 Làng Cát", Bot + "@here Bắt đầu bầu cử kage cho **Làng Cát**. Thời hạn: 1 phút");
+            var opened = DateTime.Now;
             string answer;
-            var deadline = DateTime.Now.AddSeconds(90);
+            var deadline = opened.AddSeconds(90);
             do
             {
                 Assert.True(DateTime.Now < deadline);
@@ -110,6 +115,7 @@ namespace NinjaBot.Tests
                 answer = await F.Next();
             } while (answer == Bot + $"{F.M("Gaara")} người bạn bầu không thuộc **Làng Cát**!");
             Assert.Equal(Bot + $"{F.M("Gaara")} đã hết thời gian bầu chọn!", answer);
+            Assert.True(DateTime.Now - opened > TimeSpan.FromSeconds(55));
         }
     }
 }
