@@ -202,7 +202,7 @@ namespace Ninja_Bot
                         string[] replys = new string[] { "cho bot nghỉ 1 tí", "từ từ bot mới ship được chứ", "ship nhanh không có hiệu quả đâu", "khẽ thôi cưng à!!!", "chậm chậm chút đi", "bot đang suy nghĩ", "chơi copy paste sao bot trả lời kịp" };
                         // The remaining time uses integer division, e.g. 1200 ms elapsed gives 5 -
                         // 1 = 4 seconds.
-                        await context.Channel.SendMessageAsync($"{context.User.Mention} {replys[new Random().Next(0, replys.Count())]} ({5 - (Environment.TickCount - Shipper[context.User as IGuildUser]) / 1000}) giây");
+                        await context.Channel.SendMessageAsync($"{context.User.Mention} {replys[new Random().Next(0, replys.Count())]} ({5 - (Environment.TickCount - Shipper[user]) / 1000}) giây");
                         return;
                     }
                     // The timestamp is refreshed only when a ship is accepted, so requests made
@@ -327,7 +327,6 @@ namespace Ninja_Bot
         /// </summary>
         private static bool ContainAny(string text, params string[] txt)
         {
-            bool a = false;
             foreach (var t in txt)
             {
                 if (text.ToLower().Contains(t))
@@ -335,7 +334,7 @@ namespace Ninja_Bot
                     return true;
                 }
             }
-            return a;
+            return false;
         }
 
         /// <summary>
