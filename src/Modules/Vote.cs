@@ -18,7 +18,6 @@ namespace Ninja_Bot.Modules
         public async Task BeginVote(int time, [Remainder]IRole role)
         {
             if (CommandHandler.IsDisabled) return;
-            var start = Context.User as Discord.WebSocket.SocketGuildUser;
             VotesHandler.CurrentVoting = role;
             VotesHandler.Beginvote = true;
             VotesHandler.TheVotes.Clear();
